@@ -185,16 +185,18 @@ namespace System.Windows
         {
             // The unmanaged copy is needed only while SendMessage runs. The list box stores its
             // own copy of the text, so the buffer is freed immediately afterwards.
+            // The list is sorted, so the data goes to the index that LB_ADDSTRING returns.
             IntPtr newItem = Marshal.StringToHGlobalAuto(ItemText);
+            int index;
             try
             {
-                SendMessage(hWnd, LB_ADDSTRING, IntPtr.Zero, newItem);
+                index = SendMessage(hWnd, LB_ADDSTRING, IntPtr.Zero, newItem).ToInt32();
             }
             finally
             {
                 Marshal.FreeHGlobal(newItem);
             }
-            SetItemData(ItemCount - 1, Data);
+            SetItemData(index, Data);
         }
 
         public void RemoveItem(int index)
