@@ -104,8 +104,6 @@ static WINDOW_PROC(ListBoxProcedure)
     Window *List = hWnd;
     int Index = (int)wParam, Valid = Index >= 0 && Index < List->Count, Selected = -1, Y = (short)(lParam >> 16);
     Item *At = Valid ? &List->Items[Index] : 0;
-    for (int i = 0; i < List->Count; i++)
-        Selected = List->Items[i].Selected ? i : Selected;
     switch (Message)
     {
     case LB_ADDSTRING:
@@ -141,6 +139,8 @@ static WINDOW_PROC(ListBoxProcedure)
         /* Rows are 16 pixels high from y = 0. */
         return Y >= 0 ? Select(List, Y / 16), 0 : 0;
     case WM_KEYDOWN:
+        for (int i = 0; i < List->Count; i++)
+            Selected = List->Items[i].Selected ? i : Selected;
         Index = Selected < 0 ? 0 : Index == VK_DOWN ? Selected + 1 : Selected - 1;
         return (wParam == VK_UP || wParam == VK_DOWN) && Index >= 0 ? Select(List, Index), 0 : 0;
     }
