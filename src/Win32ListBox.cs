@@ -85,15 +85,15 @@ namespace System.Windows
         void Win32ListBox_MouseScroll(object sender, MouseEventArgs e)
         {
             // A positive wheel delta moves the selection up one item, and it never goes below
-            // index 0.
+            // index 0 nor past the last item.
             if (e.Delta > 0)
             {
-                if (SelectedItem != 0)
+                if (SelectedItem > 0)
                 {
                     SelectedItem--;
                 }
             }
-            else
+            else if (SelectedItem < ItemCount - 1)
             {
                 SelectedItem++;
             }
