@@ -14,7 +14,7 @@ namespace System.Windows
         public delegate void _itemremove(Win32ListBox instance, string ItemRemoved);
         public delegate void _itemadd(Win32ListBox instance, string ItemAdded);
         int LB_ADDSTRING = 0x0180;
-        int LB_GETCURSEL = 0x0186;
+        int LB_SETCURSEL = 0x0186;
         int LB_GETSEL = 0x0187;
         int LB_GETCOUNT = 0x018B;
         int LB_GETTEXT = 0x0189;
@@ -125,7 +125,7 @@ namespace System.Windows
             }
             set
             {
-                SendMessage(LB_GETCURSEL, value, 0);
+                SendMessage(LB_SETCURSEL, value, 0);
                 CheckChange();
             }
         }
