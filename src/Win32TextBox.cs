@@ -15,7 +15,7 @@ namespace System.Windows
             ManualResetEvent Wait = new ManualResetEvent(false);
             new Thread(new ThreadStart(delegate
             {
-                hWnd = WinAPI.CreateWindow(WinAPI.WindowTypes.Edit, WinAPI.WindowStyles.BS_RADIOBUTTON | WinAPI.WindowStyles.ES_AUTOVSCROLL | WinAPI.WindowStyles.ES_WANTRETURN, WindowProcedure);
+                hWnd = WinAPI.CreateWindow(WinAPI.WindowTypes.Edit, WinAPI.WindowStyles.ES_MULTILINE | WinAPI.WindowStyles.ES_AUTOVSCROLL | WinAPI.WindowStyles.ES_WANTRETURN, WindowProcedure);
                 Wait.Set();
                 MessageLoop();
                 Destroy();

@@ -22,7 +22,7 @@ namespace System.Windows
         public enum WindowStyles : uint
         {
             BS_CHECKBOX = 0x2,
-            BS_RADIOBUTTON = 0x4,
+            ES_MULTILINE = 0x4,
             ES_AUTOVSCROLL = 0x40,
             ES_WANTRETURN = 0x1000,
             LBS_STANDARD = 0xA00003,
